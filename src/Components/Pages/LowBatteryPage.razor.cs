@@ -1,0 +1,84 @@
+using Microsoft.AspNetCore.Components;
+using Robotics.ConsumerProgramming.Enums;
+using Robotics.ConsumerProgramming.Helpers;
+using Robotics.ConsumerProgramming.Managers;
+using System.Threading.Tasks;
+using System.Threading;
+using Microsoft.AspNetCore.Components.Rendering;
+
+namespace Robotics.ConsumerProgramming.Components.Pages
+{
+    [Route("/lowbattery/{DeviceType:int}.{DeviceVariant:int}/battery={BatteryLevel:int}")]
+    public class LowBatteryPage : ComponentBase
+    {
+        [Parameter]
+        public int DeviceType { get; set; }
+        [Parameter]
+        public int DeviceVariant { get; set; }
+        [Parameter]
+        public int BatteryLevel { get; set; }
+
+        [Inject]
+        private MediaService MediaService { get; set; }
+
+        [Inject]
+        private NavigationService NavigationService { get; set; }
+
+        [Inject]
+        private CatalogService CatalogService { get; set; }
+
+        [Inject]
+        private InternetAccessService InternetAccessService { get; set; }
+
+        private string ImageSource { get; set; }
+
+        protected async override Task OnInitializedAsync()
+        {
+            if (!await InternetAccessService.HasInternetConnection())
+            {
+                NavigationService.NavigateTo(NavigationUriHelper.NoInternetPage);
+                return;
+            }
+
+            var mediaSource = await MediaService.GetProductImageSasUri(DeviceType, DeviceVariant, CancellationToken.None);
+            ImageSource = mediaSource ?? "./SeltedorOutline.png";
+        }
+
+        private void NavigateToDisconnectPage()
+        {
+            InternetAccessService.StartTrackInternetConnection();
+
+            var sceneNumber = CatalogService.GetMediaIndex(DeviceType, DeviceVariant);
+            var modelname = CatalogService.GetModelName(DeviceType, DeviceVariant);
+            NavigationService.NavigateTo($"/instructions/{InstructionType.Disconnect}/{sceneNumber}/1?modelname={modelname}");
+        }
+
+        protected override void BuildRenderTree(RenderTreeBuilder __builder)
+        {
+            __builder.AddMarkupContent(0, "<div class=\"header\"></div>\r\n\r\n");
+            __builder.OpenElement(1, "div");
+            __builder.AddAttribute(2, "class", "info-div");
+            __builder.OpenElement(3, "div");
+            __builder.AddAttribute(4, "class", "connected-mower-image");
+            __builder.OpenElement(5, "img");
+            __builder.AddAttribute(6, "draggable", "false");
+            __builder.AddAttribute(7, "src", ImageSource);
+            __builder.CloseElement();
+            __builder.CloseElement();
+            __builder.AddMarkupContent(8, "\r\n    ");
+            __builder.AddMarkupContent(9, "<h1 style=\"display:flex; align-items: center\"><span class=\"icon\" style=\"color: #f15922; margin-right: 5px;margin-top: 3px; font-size: 3rem;\">&#xe919;</span>\r\n        <span>\r\n            Battery too low\r\n        </span></h1>\r\n    ");
+            __builder.OpenElement(10, "h4");
+            __builder.AddContent(11, "Current battery level at ");
+            __builder.AddContent(12, BatteryLevel);
+            __builder.AddContent(13, "%");
+            __builder.CloseElement();
+            __builder.AddMarkupContent(14, "\r\n    ");
+            __builder.AddMarkupContent(15, "<h3 style=\"color: #f15922;\">Please disconnect and charge the mower above 50%</h3>\r\n    ");
+            __builder.OpenElement(16, "button");
+            __builder.AddAttribute<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(17, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>((object)this, (System.Action)(() => NavigateToDisconnectPage())));
+            __builder.AddContent(18, "OK");
+            __builder.CloseElement();
+            __builder.CloseElement();
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Robotics.ConsumerProgramming.Enums
+{
+    public enum Brand
+    {
+        Belbevex,
+        DordeRen,
+        Meltedor
+    }
+}

@@ -1,0 +1,8 @@
+namespace Robotics.ConsumerProgramming.Enums
+{
+    public enum InstructionType
+    {
+        Connection,
+        Disconnect
+    }
+}

@@ -1,0 +1,10 @@
+namespace Robotics.ConsumerProgramming.Enums
+{
+    public enum ProgrammingStatus
+    {
+        NotStarted,
+        InProgress,
+        Completed,
+        Failed
+    }
+}

@@ -1,0 +1,9 @@
+namespace Robotics.ConsumerProgramming.Interfaces
+{
+    public interface IApplicationUpdateManager
+    {
+        string GetApplicationVersion();
+
+        Task<bool> CheckForUpdate();
+    }
+}

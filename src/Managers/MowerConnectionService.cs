@@ -1,0 +1,85 @@
+using CommunityToolkit.Mvvm.Messaging;
+using NLog;
+using Robotics.ConsumerProgramming.DemoMower;
+using Robotics.ConsumerProgramming.Helpers;
+using Robotics.ConsumerProgramming.Messages;
+using TifBase.TifDevice;
+using ILogger = NLog.ILogger;
+
+namespace Robotics.ConsumerProgramming.Managers;
+
+public class MowerConnectionService : IDisposable
+{
+    private readonly TifDeviceService _tifDeviceService;
+    private readonly DemoMowerService _demoMowerService;
+    private readonly NavigationService _navigationService;
+
+    private readonly ILogger _logger = LogManager.GetCurrentClassLogger();
+
+    private TifDeviceConnectionStatus connectionStatus = TifDeviceConnectionStatus.Unavailable;
+
+    public MowerConnectionService(TifDeviceService tifDeviceService, DemoMowerService demoMowerService,
+        NavigationService navigationService)
+    {
+        _tifDeviceService = tifDeviceService;
+        _demoMowerService = demoMowerService;
+        _navigationService = navigationService;
+
+        WeakReferenceMessenger.Default.Register<MowerConnectionService, TifDeviceConnectionStatusMessage>(this,
+            TifDeviceConnectedMessageHandler);
+
+        WeakReferenceMessenger.Default.Register<MowerConnectionService, FirmwareUpdateStartedMessage>(this,
+            FirmwareStartedMessageHandler);
+
+        WeakReferenceMessenger.Default.Register<MowerConnectionService, ReadyToDisconnectDeviceMessage>(this,
+            ReadyToDisconnectDeviceHandler);
+    }
+
+    private void ReadyToDisconnectDeviceHandler(MowerConnectionService recipient, ReadyToDisconnectDeviceMessage message)
+    {
+        Dispose();
+    }
+
+    private void FirmwareStartedMessageHandler(MowerConnectionService recipient, FirmwareUpdateStartedMessage message)
+    {
+        Dispose();
+    }
+
+    public Action<TifDeviceConnectionStatus> ConnectionStatusChanged { get; set; }
+
+    public async Task SearchForMowerAsync()
+    {
+        if (_demoMowerService.Available)
+        {
+            _logger.Debug("Seraching for DemoMower");
+            await _demoMowerService.OpenDemoMowerAsync();
+        }
+        else
+        {
+            _logger.Info("Start searching for mower");
+            _tifDeviceService.StartDiscover();
+        }
+    }
+
+    private void TifDeviceConnectedMessageHandler(MowerConnectionService recipient,
+        TifDeviceConnectionStatusMessage message)
+    {
+        if (connectionStatus == TifDeviceConnectionStatus.Disconnected && message.Status != TifDeviceConnectionStatus.Disconnected)
+        {
+            _navigationService.NavigateTo(NavigationUriHelper.HomePage);
+        }
+        else if (message.Status == TifDeviceConnectionStatus.Disconnected)
+        {
+            ConnectionStatusChanged(TifDeviceConnectionStatus.Disconnected);
+        }
+
+        connectionStatus = message.Status;
+    }
+
+    public void Dispose()
+    {
+        WeakReferenceMessenger.Default.Unregister<TifDeviceConnectionStatusMessage>(this);
+        WeakReferenceMessenger.Default.Unregister<FirmwareUpdateStartedMessage>(this);
+        WeakReferenceMessenger.Default.Unregister<ReadyToDisconnectDeviceMessage>(this);
+    }
+}
