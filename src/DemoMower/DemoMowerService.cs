@@ -3,7 +3,6 @@ using Robotics.ConsumerProgramming.DemoMower.Models.Belbevex;
 using Robotics.ConsumerProgramming.DemoMower.Models.NotSupported;
 using Robotics.ConsumerProgramming.Managers;
 using Robotics.DemoMower;
-using Robotics.DemoMower.Behaviors;
 using TifBase.TifDevice;
 
 namespace Robotics.ConsumerProgramming.DemoMower

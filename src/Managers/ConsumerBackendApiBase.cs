@@ -64,6 +64,25 @@ public abstract class ConsumerBackendApiBase
     }
 
     /// <summary>
+    /// Downloads into a new file at path; a failed download leaves no file.
+    /// </summary>
+    protected async Task<bool> DownloadToFileAsync(string url, string path, CancellationToken cancellationToken)
+    {
+        bool downloaded;
+        await using (var file = File.Create(path))
+        {
+            downloaded = await DownloadFileAsync(url, file, cancellationToken);
+        }
+
+        if (!downloaded)
+        {
+            File.Delete(path);
+        }
+
+        return downloaded;
+    }
+
+    /// <summary>
     /// Gives default (null for reference types) on a failure status, an exception or cancellation,
     /// so callers cannot tell these apart. Default serializer options apply, so property names
     /// match case-sensitively.

@@ -68,9 +68,9 @@ public class MowerConnectionService : IDisposable
         {
             _navigationService.NavigateTo(NavigationUriHelper.HomePage);
         }
-        else if (message.Status == TifDeviceConnectionStatus.Disconnected)
+        else
         {
-            ConnectionStatusChanged(TifDeviceConnectionStatus.Disconnected);
+            ConnectionStatusChanged?.Invoke(message.Status);
         }
 
         connectionStatus = message.Status;

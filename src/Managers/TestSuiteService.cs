@@ -3,7 +3,6 @@ using Robotics.ConsumerProgramming.Interfaces;
 using Robotics.ConsumerProgramming.Messages;
 using Robotics.ConsumerProgramming.Mock;
 using Robotics.ConsumerProgramming.Models;
-using TifBase.Cpms;
 using TifBase.Interfaces;
 using TifBase.Statistics;
 using TifBase.TestSuite;

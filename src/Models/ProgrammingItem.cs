@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.CompilerServices;
 using CommunityToolkit.Mvvm.ComponentModel;
-using Robotics.ConsumerProgramming.ViewModels;
 
 namespace Robotics.ConsumerProgramming.Models;
 

@@ -4,7 +4,7 @@ using Microsoft.AspNetCore.Components.Rendering;
 using Robotics.ConsumerProgramming.Components.Layout;
 using Robotics.ConsumerProgramming.Interfaces;
 using Robotics.ConsumerProgramming.Messages;
-using static TifBase.TifDevice;
+using TifBase.TifDevice;
 
 namespace Robotics.ConsumerProgramming.Components.Layout
 {

@@ -9,7 +9,7 @@ using Robotics.ConsumerProgramming.Enums;
 using Robotics.ConsumerProgramming.Helpers;
 using Robotics.ConsumerProgramming.Interfaces;
 using Robotics.ConsumerProgramming.Managers;
-using TifBase;
+using TifDevice = TifBase.TifDevice;
 
 namespace Robotics.ConsumerProgramming.Components.Pages;
 

@@ -88,7 +88,7 @@ public class MowerConnected : ComponentBase, IDisposable
     /// </summary>
     public MowerConnected()
     {
-        WeakReferenceMessenger.Default.Register<LowBatteryMessage>(this, LowBatteryMessageHandler);
+        WeakReferenceMessenger.Default.Register<MowerConnected, LowBatteryMessage>(this, LowBatteryMessageHandler);
     }
 
     protected override async Task OnInitializedAsync()
@@ -116,7 +116,7 @@ public class MowerConnected : ComponentBase, IDisposable
             KeepAliveService.Start();
 
             // Get image uri for this model
-            var sasUri = await MediaService.GetProductImageSasUri((int)MowerInfo.DeviceType, (int)MowerInfo.DeviceVariant);
+            var sasUri = await MediaService.GetProductImageSasUri((int)MowerInfo.DeviceType, (int)MowerInfo.DeviceVariant, CancellationToken.None);
             // Falls back to the bundled outline image when no model-specific URI is returned.
             ImageSource = sasUri ?? "./AutomowerOutline.png";
 

@@ -1,0 +1,26 @@
+using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Rendering;
+using Microsoft.AspNetCore.Components.Routing;
+using Robotics.ConsumerProgramming.Components.Layout;
+
+namespace Robotics.ConsumerProgramming.Components;
+
+/// <summary>
+/// Routes each page of this assembly with MainLayout.
+/// </summary>
+public class Routes : ComponentBase
+{
+    protected override void BuildRenderTree(RenderTreeBuilder builder)
+    {
+        builder.OpenComponent<Router>(0);
+        builder.AddComponentParameter(1, nameof(Router.AppAssembly), typeof(Routes).Assembly);
+        builder.AddComponentParameter(2, nameof(Router.Found), (RenderFragment<Microsoft.AspNetCore.Components.RouteData>)(routeData => found =>
+        {
+            found.OpenComponent<RouteView>(0);
+            found.AddComponentParameter(1, nameof(RouteView.RouteData), routeData);
+            found.AddComponentParameter(2, nameof(RouteView.DefaultLayout), typeof(MainLayout));
+            found.CloseComponent();
+        }));
+        builder.CloseComponent();
+    }
+}
