@@ -68,10 +68,8 @@ public class MowerConnectionService : IDisposable
         {
             _navigationService.NavigateTo(NavigationUriHelper.HomePage);
         }
-        else
-        {
-            ConnectionStatusChanged?.Invoke(message.Status);
-        }
+
+        ConnectionStatusChanged?.Invoke(message.Status);
 
         connectionStatus = message.Status;
     }
