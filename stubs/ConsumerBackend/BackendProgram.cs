@@ -21,9 +21,6 @@ public static class BackendProgram
         static string BaseUrl(HttpRequest r) => $"{r.Scheme}://{r.Host}";
         static string MediaUrl(HttpRequest r, params string[] segments) =>
             $"{BaseUrl(r)}/media/{string.Join('/', segments.Select(Uri.EscapeDataString))}";
-        static bool IsPlainName(string name) =>
-            name.Length > 0 && name != "." && name != ".." && name.IndexOfAny(Path.GetInvalidFileNameChars()) < 0
-            && !name.Contains('/') && !name.Contains('\\');
 
         app.MapGet("/catalog", () =>
         {
@@ -72,13 +69,13 @@ public static class BackendProgram
         app.MapGet("/appupdate/{platform}/version", (string platform) =>
         {
             var file = Path.Combine(dataRoot, "appupdate", platform, "version.txt");
-            return IsPlainName(platform) && File.Exists(file) ? Results.Json(File.ReadAllText(file).Trim()) : Results.NotFound();
+            return File.Exists(file) ? Results.Json(File.ReadAllText(file).Trim()) : Results.NotFound();
         });
 
         app.MapGet("/appupdate/{platform}/installer", (string platform) =>
         {
             var file = Path.Combine(dataRoot, "appupdate", platform, "installer");
-            return IsPlainName(platform) && File.Exists(file) ? Results.File(file, "application/octet-stream") : Results.NotFound();
+            return File.Exists(file) ? Results.File(file, "application/octet-stream") : Results.NotFound();
         });
 
         return app;

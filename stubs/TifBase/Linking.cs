@@ -19,8 +19,6 @@ public class LinkHost
 
     public void Open(ILink link) => _link = link;
 
-    public void Close() => _link = null;
-
     public string Send(string request)
     {
         lock (_sync)
@@ -38,6 +36,4 @@ public interface INode
 public interface ILoginHandler
 {
     bool LoginService();
-
-    bool LoginServiceOnNode(INode node);
 }

@@ -26,20 +26,15 @@ public class TestCaseStatisticsCollector
     public void Add(TestCaseResult result) => _results.Add(result);
 }
 
-/// <summary>Lets scripts record test case results.</summary>
+/// <summary>Handed to scripts as tifTestRunner, next to the device it runs against.</summary>
 public class TestRunner
 {
-    private readonly TestCaseStatisticsCollector _collector;
-
     public TestRunner(Device device, TestCaseStatisticsCollector collector, IConsoleBuffer? consoleBuffer)
     {
         Device = device;
-        _collector = collector;
     }
 
     public Device Device { get; }
-
-    public void Record(string name, bool pass) => _collector.Add(new TestCaseResult { Name = name, Pass = pass });
 }
 
 public class TestSuite

@@ -20,8 +20,6 @@ public class ScriptRunResult
     public ScriptResult Result { get; init; }
 
     public object? ReturnValue { get; init; }
-
-    public string? Error { get; init; }
 }
 
 public class DefaultTifUtils : ITifUtils
@@ -104,9 +102,8 @@ public class PythonScriptHandler
         }
         catch (Exception e) when (e is not OperationCanceledException)
         {
-            var error = _engine.GetService<ExceptionOperations>().FormatException(e);
-            _console?.LogError(error);
-            return new ScriptRunResult { Result = ScriptResult.Exception, Error = error };
+            _console?.LogError(_engine.GetService<ExceptionOperations>().FormatException(e));
+            return new ScriptRunResult { Result = ScriptResult.Exception };
         }
     }
 }
