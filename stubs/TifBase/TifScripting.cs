@@ -49,7 +49,7 @@ public class PythonScriptHandler
     {
         _console = consoleBuffer;
         searchPaths.ForEach(AddSearchPath);
-        var variables = new Dictionary<string, object?>(bindings.ToDictionary(b => b.Key, b => (object?)b.Value))
+        var variables = new Dictionary<string, object?>
         {
             ["tifDevice"] = device,
             ["tifConsole"] = consoleBuffer,
@@ -64,7 +64,7 @@ public class PythonScriptHandler
             ["tifStatistics"] = statistics,
             ["tifLinkHost"] = linkHost
         };
-        foreach (var variable in variables)
+        foreach (var variable in variables.Concat(bindings))
         {
             _scope.SetVariable(variable.Key, variable.Value);
         }
