@@ -36,6 +36,31 @@ public class DeviceTests
     }
 
     [Fact]
+    public async Task Home_opens_the_connected_page_for_a_mower_connected_before_it_and_a_left_home_page_stays_quiet()
+    {
+        await using var context = await TestApp.CreateContextWithCatalogAsync();
+        var navigationManager = context.Services.GetRequiredService<NavigationManager>();
+        var tifDeviceService = context.Services.GetRequiredService<TifDeviceService>();
+        var link = new RecordingLink();
+        await TestApp.ConnectDemoMowerAsync(context, "P005", wrapLink: serialIo => link.Wrap(serialIo));
+
+        context.Render<Home>();
+        await TestApp.WaitUntilAsync(() => navigationManager.Uri.EndsWith("/connected"));
+
+        // The router disposes Home when it opens the connected page; then the mower is plugged in again.
+        await context.DisposeComponentsAsync();
+        link.Unplugged = true;
+        await TestApp.WaitUntilAsync(() => tifDeviceService.ConnectionStatus == TifDeviceConnectionStatus.Disconnected);
+        link.Unplugged = false;
+        await TestApp.WaitUntilAsync(() => navigationManager.Uri == navigationManager.BaseUri);
+        await Task.Delay(500);
+        Assert.Equal(navigationManager.BaseUri, navigationManager.Uri);
+
+        context.Render<Home>();
+        await TestApp.WaitUntilAsync(() => navigationManager.Uri.EndsWith("/connected"));
+    }
+
+    [Fact]
     public async Task A_mower_missing_from_the_catalog_is_not_supported()
     {
         await using var context = await TestApp.CreateContextWithCatalogAsync();
@@ -153,7 +178,7 @@ public class DeviceTests
     }
 
     /// <summary>A cable that records what crosses it and can be pulled out.</summary>
-    private class RecordingLink : ILink
+    internal class RecordingLink : ILink
     {
         private ILink _cable = null!;
 

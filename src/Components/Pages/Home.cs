@@ -14,7 +14,7 @@ using TifDevice = TifBase.TifDevice;
 namespace Robotics.ConsumerProgramming.Components.Pages;
 
 [Route("/")]
-public class Home : ComponentBase
+public class Home : ComponentBase, IDisposable
 {
     private const string WelcomeMarkup =
         "<div id=\"welcome-div\"><span style=\"color:grey;\">Welcome to the </span>\r\n            <h1>Robotic Mower Upgrade Tool</h1>\r\n            <h5 style=\"color: #f15922;\">Choose your brand</h5></div>\r\n        ";
@@ -38,6 +38,9 @@ public class Home : ComponentBase
 
     [Inject]
     private IApplicationUpdateManager UpdateManager { get; set; } = null!;
+
+    [Inject]
+    private TifDeviceService TifDeviceService { get; set; } = null!;
 
     private readonly NLog.Logger _logger = NLog.LogManager.GetCurrentClassLogger();
     private bool _isLoading = true;
@@ -79,9 +82,10 @@ public class Home : ComponentBase
                 return;
             }
             await MowerConnectionService.SearchForMowerAsync();
-            // Subscribing only after the search completes means status changes raised during
-            // SearchForMowerAsync never reach this handler.
             MowerConnectionService.ConnectionStatusChanged += OnConnectionStatusChanged;
+            // A status raised before the subscription, during the search or before this page
+            // opened, is read from the device.
+            OnConnectionStatusChanged(TifDeviceService.ConnectionStatus);
             await base.OnInitializedAsync();
             _logger.Info("Home page initialized");
         }
@@ -114,6 +118,11 @@ public class Home : ComponentBase
         // Brand member changes the URL.
         var brandAsString = brand.ToString();
         NavigationService.NavigateTo($"/brand/{brandAsString}");
+    }
+
+    public void Dispose()
+    {
+        MowerConnectionService.ConnectionStatusChanged -= OnConnectionStatusChanged;
     }
 
     protected override void BuildRenderTree(RenderTreeBuilder builder)
