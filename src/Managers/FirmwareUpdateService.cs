@@ -39,25 +39,25 @@ public class FirmwareUpdateService : IFirmwareUpdate, IDisposable
         };
 
         _programmingItems.Add(programmingItem);
-        UpdateProgress();
+        UpdateProgress?.Invoke();
     }
 
     private void OnSoftwareUpdateCompleted(object sender, EventArgs e)
     {
         _programmingItems.Last().Progress = 100;
-        UpdateProgress();
+        UpdateProgress?.Invoke();
     }
 
     private void OnSoftwareUpdateProgress(object sender, int e)
     {
         _programmingItems.Last().Progress = e;
-        UpdateProgress();
+        UpdateProgress?.Invoke();
     }
 
     private void OnSoftwareUpdateWillBeginEx(object sender, SwUpdateArgsEx e)
     {
         _programmingItems.Add(new ProgrammingItem(_programmingItems.Count + 1, e.FileName));
-        UpdateProgress();
+        UpdateProgress?.Invoke();
     }
 
     private void OnSoftwareUpdateWillBegin(object sender, SwUpdateArgs e)
@@ -68,7 +68,7 @@ public class FirmwareUpdateService : IFirmwareUpdate, IDisposable
         }
 
         _programmingItems.Add(new ProgrammingItem(_programmingItems.Count + 1, e.FileName));
-        UpdateProgress();
+        UpdateProgress?.Invoke();
     }
 
     bool IFirmwareUpdate.SoftwareUpdate(string fileName, SoftwareType softwareType)

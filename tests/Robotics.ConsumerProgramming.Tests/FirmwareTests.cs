@@ -84,6 +84,22 @@ public class FirmwareTests
     }
 
     [Fact]
+    public async Task A_mower_that_stops_answering_after_its_update_shows_the_failure()
+    {
+        await using var context = await TestApp.CreateContextWithCatalogAsync();
+        var link = new DeviceTests.RecordingLink();
+        await TestApp.ConnectDemoMowerAsync(context, "P005", wrapLink: serialIo => link.Wrap(serialIo));
+        var page = context.Render<MowerConnected>();
+        page.WaitForAssertion(() => Assert.Contains("Update available!", page.Markup), Wait);
+        context.Services.GetRequiredService<FirmwareUpdateService>().UpdateProgress +=
+            () => link.Unplugged = link.Requests.Count(r => r == "SwUpdate.End") == 2;
+
+        page.FindAll("button").Single(b => b.TextContent == "Update firmware").Click();
+
+        page.WaitForAssertion(() => Assert.Contains("Failed to update firmware", page.Markup), Wait);
+    }
+
+    [Fact]
     public async Task Firmware_check_fails_without_asking_for_an_update_when_the_bundle_is_missing_or_its_script_breaks()
     {
         await using var context = await TestApp.CreateContextWithCatalogAsync();

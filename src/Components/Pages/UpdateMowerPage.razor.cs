@@ -1,6 +1,7 @@
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
+using NLog;
 using Robotics.ConsumerProgramming.Components.ViewComponents;
 using Robotics.ConsumerProgramming.Enums;
 using Robotics.ConsumerProgramming.Managers;
@@ -9,7 +10,7 @@ using TifBase.TestSuite;
 
 namespace Robotics.ConsumerProgramming.Components.Pages
 {
-    public class UpdateMowerPage : ComponentBase
+    public class UpdateMowerPage : ComponentBase, IDisposable
     {
         [Parameter] public string? BundlePath { get; set; }
         [Parameter] public MowerInfo? MowerInfo { get; set; }
@@ -22,6 +23,8 @@ namespace Robotics.ConsumerProgramming.Components.Pages
         [Inject] private InternetAccessService InternetAccessService { get; set; } = null!;
         [Inject] private TifDeviceService TifDeviceService { get; set; } = null!;
         [Inject] private CatalogService CatalogService { get; set; } = null!;
+
+        private readonly ILogger _logger = LogManager.GetCurrentClassLogger();
 
         private ProgrammingStatus _programmingStatus = ProgrammingStatus.NotStarted;
         public ProgrammingStatus ProgrammingStatus
@@ -67,21 +70,34 @@ namespace Robotics.ConsumerProgramming.Components.Pages
         {
             this.IsLoading = true;
 
-            await Task.Run(async () =>
+            try
             {
-                this.ProgrammingStatus = ProgrammingStatus.InProgress;
-                TestCaseResult result = await this._testSuiteService.ExecuteAsync(BundlePath, CancellationToken.None);
+                await Task.Run(async () =>
+                {
+                    this.ProgrammingStatus = ProgrammingStatus.InProgress;
+                    TestCaseResult result = await this._testSuiteService.ExecuteAsync(BundlePath, CancellationToken.None);
 
-                if (result.Pass == true)
-                {
-                    this.NewSoftwareVersion = await TifDeviceService.GetSoftwarePackageVersion();
-                    this.ProgrammingStatus = ProgrammingStatus.Completed;
-                }
-                else
-                {
-                    this.ProgrammingStatus = ProgrammingStatus.Failed;
-                }
-            });
+                    if (result.Pass == true)
+                    {
+                        this.NewSoftwareVersion = await TifDeviceService.GetSoftwarePackageVersion();
+                        this.ProgrammingStatus = ProgrammingStatus.Completed;
+                    }
+                    else
+                    {
+                        this.ProgrammingStatus = ProgrammingStatus.Failed;
+                    }
+                });
+            }
+            catch (Exception e)
+            {
+                _logger.Error(e, "Failed to update mower firmware");
+                this.ProgrammingStatus = ProgrammingStatus.Failed;
+            }
+        }
+
+        public void Dispose()
+        {
+            this.FirmwareUpdateService.UpdateProgress -= this.OnProgressUpdated;
         }
 
         private void NavigateToDisconnectPage()
@@ -90,7 +106,7 @@ namespace Robotics.ConsumerProgramming.Components.Pages
 
             var mediaIndex = this.CatalogService.GetMediaIndex(MowerInfo.DeviceType, MowerInfo.DeviceVariant);
             var modelName = this.CatalogService.GetModelName(MowerInfo.DeviceType, MowerInfo.DeviceVariant);
-            string path = $"/instructions/{InstructionType.Disconnect}/{mediaIndex}/1?modelname={modelName}";
+            string path = $"/instructions/{InstructionType.Disconnect}/{mediaIndex}/1?modelname={Uri.EscapeDataString(modelName)}";
 
             this.NavigationService.NavigateTo(path);
         }
