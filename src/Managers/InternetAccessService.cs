@@ -18,7 +18,7 @@ public class InternetAccessService : IDisposable
         _pingService = pingService ?? throw new ArgumentNullException(nameof(pingService));
         
         StartTrackInternetConnection();
-        _logger.Info($"{nameof(InternetAccessService)} started with connection profiles: {string.Join(", ", Connectivity.ConnectionProfiles)}. Internet connection: {HasInternetConnection()}");
+        HasInternetConnection().ContinueWith(hasInternet => _logger.Info($"{nameof(InternetAccessService)} started with connection profiles: {string.Join(", ", Connectivity.ConnectionProfiles)}. Internet connection: {hasInternet.Result}"));
     }
 
     /// <summary>

@@ -65,7 +65,7 @@ public class MediaService
         var url = $"{_baseUrl}/productimage/{mediaIndex}";
         try
         {
-            var response = await _client.GetAsync(url, cancellationToken);
+            using var response = await _client.GetAsync(url, cancellationToken);
             if (response.IsSuccessStatusCode)
             {
                 // The body arrives as a quoted JSON string.
@@ -101,7 +101,7 @@ public class MediaService
                 }
             }
 
-            var response = await _client.GetAsync(url, cancellationToken);
+            using var response = await _client.GetAsync(url, cancellationToken);
             if (response.IsSuccessStatusCode)
             {
                 // Expects a JSON object mapping names to URIs.

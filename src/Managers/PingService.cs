@@ -21,9 +21,10 @@ public class PingService
         try
         {
             _logger.Debug("Pinging host: " + _hostUri.Host);
-            var ping = new Ping();
+            using var ping = new Ping();
+            using var cancellation = new CancellationTokenSource(PingTimeoutMs);
             var reply = await ping.SendPingAsync(_hostUri.Host, TimeSpan.FromMilliseconds(PingTimeoutMs),
-                cancellationToken: new CancellationTokenSource(PingTimeoutMs).Token);
+                cancellationToken: cancellation.Token);
             return reply.Status == IPStatus.Success;
         }
         catch (Exception e)

@@ -81,17 +81,17 @@ public class ConsoleBuffer : IConsoleBuffer
 
     public void AddText(string text, ElementType elementType)
     {
-        AddTextWithMore(text, ElementType.Info, null, null, 0, false);
+        AddTextWithMore(text, elementType, null, null, 0, false);
     }
 
     public void AddText(string text, ElementType elementType, bool bold)
     {
-        AddTextWithMore(text, ElementType.Info, null, null, 0, false);
+        AddTextWithMore(text, elementType, null, null, 0, false);
     }
 
     public void AddBoldText(string text, ElementType elementType)
     {
-        AddTextWithMore(text, ElementType.Info, null, null, 0, false);
+        AddTextWithMore(text, elementType, null, null, 0, false);
     }
 
     public void AddElement(BufferElement bufferElement, ElementType elementType)

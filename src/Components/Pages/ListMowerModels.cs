@@ -52,6 +52,7 @@ public class ListMowerModels : ComponentBase
         }
         else
         {
+            GroupedModels.Clear();
             if (Enum.TryParse(Brand, out Brand brandAsEnum))
             {
                 var models = CatalogService.GetModelsByBrand(brandAsEnum);
@@ -91,7 +92,7 @@ public class ListMowerModels : ComponentBase
 
     private void ChooseMowerModel(int selectedMedia, string groupName)
     {
-        NavigationService.NavigateTo($"/instructions/{InstructionType.Connection}/{selectedMedia}/1?names={groupName}");
+        NavigationService.NavigateTo($"/instructions/{InstructionType.Connection}/{selectedMedia}/1?names={Uri.EscapeDataString(groupName)}");
 
     }
 

@@ -50,7 +50,7 @@ namespace Robotics.ConsumerProgramming.Components.Pages
 
             var sceneNumber = CatalogService.GetMediaIndex(DeviceType, DeviceVariant);
             var modelname = CatalogService.GetModelName(DeviceType, DeviceVariant);
-            NavigationService.NavigateTo($"/instructions/{InstructionType.Disconnect}/{sceneNumber}/1?modelname={modelname}");
+            NavigationService.NavigateTo($"/instructions/{InstructionType.Disconnect}/{sceneNumber}/1?modelname={Uri.EscapeDataString(modelname)}");
         }
 
         protected override void BuildRenderTree(RenderTreeBuilder __builder)

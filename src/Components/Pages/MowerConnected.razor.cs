@@ -186,7 +186,7 @@ public class MowerConnected : ComponentBase, IDisposable
         var mediaIndex = CatalogService.GetMediaIndex(MowerInfo.DeviceType, MowerInfo.DeviceVariant);
         var modelName = CatalogService.GetModelName(MowerInfo.DeviceType, MowerInfo.DeviceVariant);
 
-        NavigationService.NavigateTo($"/instructions/{InstructionType.Disconnect}/{mediaIndex}/1?modelname={modelName}");
+        NavigationService.NavigateTo($"/instructions/{InstructionType.Disconnect}/{mediaIndex}/1?modelname={Uri.EscapeDataString(modelName)}");
     }
 
     public void Dispose()
