@@ -49,7 +49,7 @@ public class TestSuiteService
             _testSuite.Load(bundlePath);
             _tifDeviceService.DisableAutoDetectConnected();
             IsExecuting = true;
-            WeakReferenceMessenger.Default.Send<FirmwareUpdateStartedMessage>(new FirmwareUpdateStartedMessage());
+            WeakReferenceMessenger.Default.Send(new FirmwareUpdateStartedMessage());
             await _testSuite.Execute(false, null, cancellationToken);
         }
         catch (Exception e)

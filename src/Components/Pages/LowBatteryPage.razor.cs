@@ -5,6 +5,7 @@ using Robotics.ConsumerProgramming.Managers;
 using System.Threading.Tasks;
 using System.Threading;
 using Microsoft.AspNetCore.Components.Rendering;
+using Microsoft.AspNetCore.Components.Web;
 
 namespace Robotics.ConsumerProgramming.Components.Pages
 {
@@ -75,7 +76,7 @@ namespace Robotics.ConsumerProgramming.Components.Pages
             __builder.AddMarkupContent(14, "\r\n    ");
             __builder.AddMarkupContent(15, "<h3 style=\"color: #f15922;\">Please disconnect and charge the mower above 50%</h3>\r\n    ");
             __builder.OpenElement(16, "button");
-            __builder.AddAttribute<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(17, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>((object)this, (System.Action)(() => NavigateToDisconnectPage())));
+            __builder.AddAttribute(17, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => NavigateToDisconnectPage()));
             __builder.AddContent(18, "OK");
             __builder.CloseElement();
             __builder.CloseElement();

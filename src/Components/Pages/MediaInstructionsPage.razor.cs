@@ -268,7 +268,7 @@ public class MediaInstructionsPage : ComponentBase
                 {
                     builder.OpenElement(39, "img");
                     builder.AddAttribute(40, "draggable", "false");
-                    builder.AddAttribute(41, "src", (object)tool.Value);
+                    builder.AddAttribute(41, "src", tool.Value);
                     builder.AddAttribute(42, "alt", "Tool Image");
                     builder.AddAttribute(43, "class", "tool-image");
                     builder.CloseElement();

@@ -116,7 +116,7 @@ public class MowerConnected : ComponentBase, IDisposable
             KeepAliveService.Start();
 
             // Get image uri for this model
-            var sasUri = await MediaService.GetProductImageSasUri((int)MowerInfo.DeviceType, (int)MowerInfo.DeviceVariant, CancellationToken.None);
+            var sasUri = await MediaService.GetProductImageSasUri(MowerInfo.DeviceType, MowerInfo.DeviceVariant, CancellationToken.None);
             // Falls back to the bundled outline image when no model-specific URI is returned.
             ImageSource = sasUri ?? "./AutomowerOutline.png";
 
