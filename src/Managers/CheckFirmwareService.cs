@@ -75,9 +75,7 @@ public class CheckFirmwareService
         {
             _tifUtils?.SetWorkingDirectory(tifBundle.ArchiveFolder);
 
-            var result = Run(tifBundle.CheckFirmwareInfo.File, tifBundle.CheckFirmwareInfo.Method, cancellationToken);
-
-            return result;
+            return Run(tifBundle.CheckFirmwareInfo.File, tifBundle.CheckFirmwareInfo.Method, cancellationToken);
         }
         finally
         {

@@ -67,16 +67,14 @@ public class KeepAliveService : IDisposable
                 }
                 finally
                 {
+                    try
                     {
-                        try
-                        {
-                            // Keeping delay inside the while loop in case the service is restarted via Start()
-                            await Task.Delay(_keepAliveInterval, cancellationToken);
-                        }
-                        catch (TaskCanceledException)
-                        {
-                            // Exceptions thrown when cancellation token is triggered when delay
-                        }
+                        // Keeping delay inside the while loop in case the service is restarted via Start()
+                        await Task.Delay(_keepAliveInterval, cancellationToken);
+                    }
+                    catch (TaskCanceledException)
+                    {
+                        // Exceptions thrown when cancellation token is triggered when delay
                     }
                 }
             }

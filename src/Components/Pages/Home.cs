@@ -116,8 +116,7 @@ public class Home : ComponentBase, IDisposable
     {
         // The enum name becomes the route value that ListMowerModels parses back, so renaming a
         // Brand member changes the URL.
-        var brandAsString = brand.ToString();
-        NavigationService.NavigateTo($"/brand/{brandAsString}");
+        NavigationService.NavigateTo($"/brand/{brand}");
     }
 
     public void Dispose()

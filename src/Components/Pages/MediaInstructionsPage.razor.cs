@@ -112,8 +112,7 @@ public class MediaInstructionsPage : ComponentBase
 
         if (InstructionType is InstructionType.Disconnect)
         {
-            ReadyToDisconnectDeviceMessage readyToDisconnectMessage = new ReadyToDisconnectDeviceMessage();
-            WeakReferenceMessenger.Default.Send(readyToDisconnectMessage);
+            WeakReferenceMessenger.Default.Send(new ReadyToDisconnectDeviceMessage());
         }
 
         var mediapacketdictionary = await MediaService.GetMediaPacket(MediaIndex, CancellationToken.None);
@@ -138,7 +137,7 @@ public class MediaInstructionsPage : ComponentBase
                 //Required tools are only shown on the connection instructions page.
                 if (InstructionType is InstructionType.Connection)
                 {
-                    if (packet.Key.Contains("RequiredTools" + "/"))
+                    if (packet.Key.Contains("RequiredTools/"))
                     {
                         var parts = packet.Key.Split('_');
                         if (parts.Length > 1)

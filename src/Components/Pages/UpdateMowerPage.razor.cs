@@ -106,9 +106,7 @@ namespace Robotics.ConsumerProgramming.Components.Pages
 
             var mediaIndex = this.CatalogService.GetMediaIndex(MowerInfo.DeviceType, MowerInfo.DeviceVariant);
             var modelName = this.CatalogService.GetModelName(MowerInfo.DeviceType, MowerInfo.DeviceVariant);
-            string path = $"/instructions/{InstructionType.Disconnect}/{mediaIndex}/1?modelname={Uri.EscapeDataString(modelName)}";
-
-            this.NavigationService.NavigateTo(path);
+            this.NavigationService.NavigateTo($"/instructions/{InstructionType.Disconnect}/{mediaIndex}/1?modelname={Uri.EscapeDataString(modelName)}");
         }
 
         protected override void BuildRenderTree(RenderTreeBuilder builder)
