@@ -89,7 +89,7 @@ public class MediaService
 
     public async Task<Dictionary<string, Uri>?> GetMediaPacket(int mediaIndex, CancellationToken cancellationToken)
     {
-        var url = $"{_baseUrl}/mediapacket/{mediaIndex}";
+        var url = $"{_baseUrl}/mediaPacket/{mediaIndex}";
         try
         {
             // An empty cached packet counts as a miss and is fetched again.
@@ -105,12 +105,12 @@ public class MediaService
             if (response.IsSuccessStatusCode)
             {
                 // Expects a JSON object mapping names to URIs.
-                var mediapacket = await response.Content.ReadFromJsonAsync<Dictionary<string, Uri>>(cancellationToken);
+                var mediaPacket = await response.Content.ReadFromJsonAsync<Dictionary<string, Uri>>(cancellationToken);
 
                 // The indexer overwrites, so concurrent callers for one index may each fetch, and
                 // the last write wins.
-                this._successfullMediaPacketRetrievals[mediaIndex] = mediapacket;
-                return mediapacket;
+                this._successfullMediaPacketRetrievals[mediaIndex] = mediaPacket;
+                return mediaPacket;
             }
         }
         catch (Exception ex)

@@ -16,7 +16,7 @@ public class MowerConnectionService : IDisposable
 
     private readonly ILogger _logger = LogManager.GetCurrentClassLogger();
 
-    private TifDeviceConnectionStatus connectionStatus = TifDeviceConnectionStatus.Unavailable;
+    private TifDeviceConnectionStatus _connectionStatus = TifDeviceConnectionStatus.Unavailable;
 
     public MowerConnectionService(TifDeviceService tifDeviceService, DemoMowerService demoMowerService,
         NavigationService navigationService)
@@ -26,7 +26,7 @@ public class MowerConnectionService : IDisposable
         _navigationService = navigationService;
 
         WeakReferenceMessenger.Default.Register<MowerConnectionService, TifDeviceConnectionStatusMessage>(this,
-            TifDeviceConnectedMessageHandler);
+            TifDeviceConnectionStatusMessageHandler);
 
         WeakReferenceMessenger.Default.Register<MowerConnectionService, FirmwareUpdateStartedMessage>(this,
             FirmwareStartedMessageHandler);
@@ -61,17 +61,17 @@ public class MowerConnectionService : IDisposable
         }
     }
 
-    private void TifDeviceConnectedMessageHandler(MowerConnectionService recipient,
+    private void TifDeviceConnectionStatusMessageHandler(MowerConnectionService recipient,
         TifDeviceConnectionStatusMessage message)
     {
-        if (connectionStatus == TifDeviceConnectionStatus.Disconnected && message.Status != TifDeviceConnectionStatus.Disconnected)
+        if (_connectionStatus == TifDeviceConnectionStatus.Disconnected && message.Status != TifDeviceConnectionStatus.Disconnected)
         {
             _navigationService.NavigateTo(NavigationUriHelper.HomePage);
         }
 
         ConnectionStatusChanged?.Invoke(message.Status);
 
-        connectionStatus = message.Status;
+        _connectionStatus = message.Status;
     }
 
     public void Dispose()

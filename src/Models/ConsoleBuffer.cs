@@ -141,15 +141,15 @@ public class ConsoleBuffer : IConsoleBuffer
     /// a trailing space, and null gives "&lt;Empty&gt;". The builder grows past its initial
     /// capacity because each byte takes three characters.
     /// </summary>
-    private string ByteArrayToString(byte[] ba)
+    private string ByteArrayToString(byte[] bytes)
     {
-        if (ba == null)
+        if (bytes == null)
         {
             return "<Empty>";
         }
 
-        var hex = new StringBuilder(ba.Length * 2);
-        foreach (var b in ba)
+        var hex = new StringBuilder(bytes.Length * 2);
+        foreach (var b in bytes)
         {
             hex.AppendFormat("{0:X2} ", b);
         }

@@ -54,32 +54,32 @@ namespace Robotics.ConsumerProgramming.Components.Pages
             NavigationService.NavigateTo($"/instructions/{InstructionType.Disconnect}/{sceneNumber}/1?modelname={Uri.EscapeDataString(modelname)}");
         }
 
-        protected override void BuildRenderTree(RenderTreeBuilder __builder)
+        protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
-            __builder.AddMarkupContent(0, "<div class=\"header\"></div>\r\n\r\n");
-            __builder.OpenElement(1, "div");
-            __builder.AddAttribute(2, "class", "info-div");
-            __builder.OpenElement(3, "div");
-            __builder.AddAttribute(4, "class", "connected-mower-image");
-            __builder.OpenElement(5, "img");
-            __builder.AddAttribute(6, "draggable", "false");
-            __builder.AddAttribute(7, "src", ImageSource);
-            __builder.CloseElement();
-            __builder.CloseElement();
-            __builder.AddMarkupContent(8, "\r\n    ");
-            __builder.AddMarkupContent(9, "<h1 style=\"display:flex; align-items: center\"><span class=\"icon\" style=\"color: #f15922; margin-right: 5px;margin-top: 3px; font-size: 3rem;\">&#xe919;</span>\r\n        <span>\r\n            Battery too low\r\n        </span></h1>\r\n    ");
-            __builder.OpenElement(10, "h4");
-            __builder.AddContent(11, "Current battery level at ");
-            __builder.AddContent(12, BatteryLevel);
-            __builder.AddContent(13, "%");
-            __builder.CloseElement();
-            __builder.AddMarkupContent(14, "\r\n    ");
-            __builder.AddMarkupContent(15, "<h3 style=\"color: #f15922;\">Please disconnect and charge the mower above 50%</h3>\r\n    ");
-            __builder.OpenElement(16, "button");
-            __builder.AddAttribute(17, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => NavigateToDisconnectPage()));
-            __builder.AddContent(18, "OK");
-            __builder.CloseElement();
-            __builder.CloseElement();
+            builder.AddMarkupContent(0, "<div class=\"header\"></div>\r\n\r\n");
+            builder.OpenElement(1, "div");
+            builder.AddAttribute(2, "class", "info-div");
+            builder.OpenElement(3, "div");
+            builder.AddAttribute(4, "class", "connected-mower-image");
+            builder.OpenElement(5, "img");
+            builder.AddAttribute(6, "draggable", "false");
+            builder.AddAttribute(7, "src", ImageSource);
+            builder.CloseElement();
+            builder.CloseElement();
+            builder.AddMarkupContent(8, "\r\n    ");
+            builder.AddMarkupContent(9, "<h1 style=\"display:flex; align-items: center\"><span class=\"icon\" style=\"color: #f15922; margin-right: 5px;margin-top: 3px; font-size: 3rem;\">&#xe919;</span>\r\n        <span>\r\n            Battery too low\r\n        </span></h1>\r\n    ");
+            builder.OpenElement(10, "h4");
+            builder.AddContent(11, "Current battery level at ");
+            builder.AddContent(12, BatteryLevel);
+            builder.AddContent(13, "%");
+            builder.CloseElement();
+            builder.AddMarkupContent(14, "\r\n    ");
+            builder.AddMarkupContent(15, "<h3 style=\"color: #f15922;\">Please disconnect and charge the mower above 50%</h3>\r\n    ");
+            builder.OpenElement(16, "button");
+            builder.AddAttribute(17, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => NavigateToDisconnectPage()));
+            builder.AddContent(18, "OK");
+            builder.CloseElement();
+            builder.CloseElement();
         }
     }
 }

@@ -115,11 +115,11 @@ public class MediaInstructionsPage : ComponentBase
             WeakReferenceMessenger.Default.Send(new ReadyToDisconnectDeviceMessage());
         }
 
-        var mediapacketdictionary = await MediaService.GetMediaPacket(MediaIndex, CancellationToken.None);
-        if (mediapacketdictionary != null)
+        var mediaPacket = await MediaService.GetMediaPacket(MediaIndex, CancellationToken.None);
+        if (mediaPacket != null)
         {
             // logik to proccess get instructinos and add all to the dictionary
-            foreach (var packet in mediapacketdictionary)
+            foreach (var packet in mediaPacket)
             {
                 if (packet.Key.Contains(Title))
                 {

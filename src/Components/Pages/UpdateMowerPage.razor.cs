@@ -17,7 +17,7 @@ namespace Robotics.ConsumerProgramming.Components.Pages
 
         [Parameter] public string? ImageSource { get; set; }
 
-        [Inject] private TestSuiteService _testSuiteService { get; set; } = null!;
+        [Inject] private TestSuiteService TestSuiteService { get; set; } = null!;
         [Inject] protected FirmwareUpdateService FirmwareUpdateService { get; set; } = null!;
         [Inject] private NavigationService NavigationService { get; set; } = null!;
         [Inject] private InternetAccessService InternetAccessService { get; set; } = null!;
@@ -75,7 +75,7 @@ namespace Robotics.ConsumerProgramming.Components.Pages
                 await Task.Run(async () =>
                 {
                     this.ProgrammingStatus = ProgrammingStatus.InProgress;
-                    TestCaseResult result = await this._testSuiteService.ExecuteAsync(BundlePath, CancellationToken.None);
+                    TestCaseResult result = await this.TestSuiteService.ExecuteAsync(BundlePath, CancellationToken.None);
 
                     if (result.Pass == true)
                     {

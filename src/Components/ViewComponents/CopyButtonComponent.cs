@@ -1,5 +1,6 @@
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
+using Microsoft.AspNetCore.Components.Web;
 using Microsoft.JSInterop;
 using System.Threading.Tasks;
 using Microsoft.Maui.ApplicationModel.DataTransfer;
@@ -16,17 +17,17 @@ namespace Robotics.ConsumerProgramming.Components.ViewComponents
         [Parameter]
         public string TextToCopy { get; set; }
 
-        protected override void BuildRenderTree(RenderTreeBuilder __builder)
+        protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
-            __builder.OpenElement(0, "button");
-            __builder.AddAttribute(1, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, CopyToClipboardAsync));
-            __builder.AddAttribute(2, "style", "width:115px; height:40px; top: 2px; position: relative; display: flex; justify-content: center; align-items: center;");
-            __builder.AddElementReferenceCapture(3, (__value) => { _buttonReference = __value; });
+            builder.OpenElement(0, "button");
+            builder.AddAttribute(1, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, CopyToClipboardAsync));
+            builder.AddAttribute(2, "style", "width:115px; height:40px; top: 2px; position: relative; display: flex; justify-content: center; align-items: center;");
+            builder.AddElementReferenceCapture(3, value => { _buttonReference = value; });
 
-            __builder.AddMarkupContent(4, "<span class=\"default-message\">Copy</span>\r\n    ");
-            __builder.AddMarkupContent(5, "<span class=\"success-message hidden\"><div style=\"display: flex; align-items: center;\"><span class=\"icon info-icon\">&#xe9d8;</span>\r\n            Copied!\r\n        </div></span>");
+            builder.AddMarkupContent(4, "<span class=\"default-message\">Copy</span>\r\n    ");
+            builder.AddMarkupContent(5, "<span class=\"success-message hidden\"><div style=\"display: flex; align-items: center;\"><span class=\"icon info-icon\">&#xe9d8;</span>\r\n            Copied!\r\n        </div></span>");
 
-            __builder.CloseElement();
+            builder.CloseElement();
         }
 
 

@@ -1,12 +1,13 @@
 using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Rendering;
 
 namespace Robotics.ConsumerProgramming.Components.ViewComponents
 {
     public class SpinnerComponent : ComponentBase
     {
-        protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
+        protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
-            __builder.AddMarkupContent(0, "<div class=\"spinner-container\"><div class=\"spinner-border\" role=\"status\"><span class=\"sr-only\"></span></div></div>");
+            builder.AddMarkupContent(0, "<div class=\"spinner-container\"><div class=\"spinner-border\" role=\"status\"><span class=\"sr-only\"></span></div></div>");
         }
     }
 }

@@ -20,18 +20,18 @@ namespace Robotics.ConsumerProgramming.Components.ViewComponents
             await JSRuntime.InvokeVoidAsync("reloadVideo", "videoElement", Uri.ToString());
         }
 
-        protected override void BuildRenderTree(RenderTreeBuilder __builder)
+        protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
-            __builder.OpenElement(0, "video");
-            __builder.AddAttribute(1, "autoplay");
-            __builder.AddAttribute(2, "muted");
-            __builder.AddAttribute(3, "loop");
-            __builder.AddAttribute(4, "preload", "none");
-            __builder.AddAttribute(5, "id", "videoElement");
-            __builder.OpenElement(6, "source");
-            __builder.AddAttribute(7, "src", Uri);
-            __builder.CloseElement();
-            __builder.CloseElement();
+            builder.OpenElement(0, "video");
+            builder.AddAttribute(1, "autoplay");
+            builder.AddAttribute(2, "muted");
+            builder.AddAttribute(3, "loop");
+            builder.AddAttribute(4, "preload", "none");
+            builder.AddAttribute(5, "id", "videoElement");
+            builder.OpenElement(6, "source");
+            builder.AddAttribute(7, "src", Uri);
+            builder.CloseElement();
+            builder.CloseElement();
         }
     }
 }
