@@ -89,7 +89,7 @@ public class MediaService
 
     public async Task<Dictionary<string, Uri>?> GetMediaPacket(int mediaIndex, CancellationToken cancellationToken)
     {
-        var url = $"{_baseUrl}/mediaPacket/{mediaIndex}";
+        var url = $"{_baseUrl}/mediapacket/{mediaIndex}";
         try
         {
             // An empty cached packet counts as a miss and is fetched again.
